@@ -64,7 +64,7 @@ namespace ConsoleTorrentClient
                 "\n" + $"Size: {torrent.Size}\n" +
                 $"Piece length: {torrent.PieceLength}\n" +
                 $"Piece count: {torrent.Pieces.Count}\n" +
-                $"Announce Urls: {torrent.AnnounceUrls}\n" +
+                $"Announce Urls: {string.Join(", ", torrent.AnnounceUrls)}\n" +
                 "\n" + $"Press <Enter> to continue..." + "\n"
                 );
         }
