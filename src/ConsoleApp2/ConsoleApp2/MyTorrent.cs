@@ -65,7 +65,7 @@ namespace ConsoleTorrentClient
                 $"Piece length: {torrent.PieceLength}\n" +
                 $"Piece count: {torrent.Pieces.Count}\n" +
                 $"Announce Urls: {string.Join(", ", torrent.AnnounceUrls)}\n" +
-                "\n" + $"Press <Enter> to continue..." + "\n"
+                "\n" + "Press <Enter> to continue..." + "\n"
                 );
         }
         public void StartDownload()
